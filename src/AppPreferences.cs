@@ -1,0 +1,7 @@
+namespace LordeNex
+{
+    public class AppPreferences
+    {
+        public string ServerURL { get; set; } = "http://localhost";
+    }
+}
