@@ -37,14 +37,23 @@ namespace LordeNex
                 else
                 {
                     popOver.Show(statusItem.Button.Bounds, statusItem.Button, NSRectEdge.MinYEdge);
-                    var preferences = ((AppDelegate)NSApplication.SharedApplication.Delegate).Preferences;
-                    LoadURL?.Invoke(this, new LoadURLEventArgs { TheURL = preferences.ServerURL });
-                    ChangeButtonText?.Invoke(this, new ChangeButtonTextEventArgs { TheTitle = "Acknowledge" });
+                    ShowPage("", "Acknowledge");
                 }
             };
+            ViewController.AboutMenuItemClicked += (sender, e) => NSApplication.SharedApplication.OrderFrontStandardAboutPanel(this);
+            ViewController.RecentMenuItemClicked += (sender, e) => ShowPage("/recent", "");
+            ViewController.SettingsMenuItemClicked += (sender, e) => ShowPage("/settings", "");
+            ViewController.QuitButtonClicked += (sender, e) => NSApplication.SharedApplication.Terminate(this);
 
             // The timer raises AcknowledgeClicked on a thread-pool thread.
             ViewController.AcknowledgeClicked += (sender, e) => InvokeOnMainThread(() => popOver.Close());
+        }
+
+        void ShowPage(string path, string title)
+        {
+            var preferences = ((AppDelegate)NSApplication.SharedApplication.Delegate).Preferences;
+            LoadURL?.Invoke(this, new LoadURLEventArgs { TheURL = preferences.ServerURL + path });
+            ChangeButtonText?.Invoke(this, new ChangeButtonTextEventArgs { TheTitle = title });
         }
     }
 }

@@ -120,6 +120,14 @@ namespace AppKit
             }
         }
 
+        public void OrderFrontStandardAboutPanel(NSObject sender) => Console.WriteLine("about panel");
+
+        public void Terminate(NSObject sender)
+        {
+            Delegate.WillTerminate(new NSNotification());
+            running = false;
+        }
+
         static void Handle(string line)
         {
             var controller = NSPopover.Open?.ContentViewController;

@@ -15,5 +15,9 @@ check button 'click\nGoButton:\n' 'localhost|popover closed|$'
 check link 'click\nopen app://acknowledge\n' 'localhost|popover closed|'
 check fragment 'click\nopen http://localhost/#acknowledge\n' '#acknowledge|popover closed|$'
 check newwindow 'click\nopen http://localhost/?targetnewwindow\n' 'localhost|popover closed|browser: http://localhost/?targetnewwindow|'
+check about 'click\nabout:\n' 'about panel|$'
+check recent 'click\nrecent:\nGoButton:\n' 'button hidden|web view: http://localhost/recent|nothing to click for GoButton:|$'
+check settings 'click\nsettings:\n' 'button hidden|web view: http://localhost/settings|$'
+check quit 'click\nquit:\nclick\n' 'localhost|$'
 echo "$passed passed, $failed failed"
 [ $failed = 0 ]
