@@ -1,5 +1,6 @@
 using System;
 using AppKit;
+using CoreGraphics;
 using Foundation;
 
 namespace LordeNex
@@ -43,17 +44,31 @@ namespace LordeNex
             ViewController.AboutMenuItemClicked += (sender, e) => NSApplication.SharedApplication.OrderFrontStandardAboutPanel(this);
             ViewController.RecentMenuItemClicked += (sender, e) => ShowPage("/recent", "");
             ViewController.SettingsMenuItemClicked += (sender, e) => ShowPage("/settings", "");
+            ViewController.EditServerURLMenuItemClicked += (sender, e) => EditServerURL();
             ViewController.QuitButtonClicked += (sender, e) => NSApplication.SharedApplication.Terminate(this);
 
             // The timer raises AcknowledgeClicked on a thread-pool thread.
             ViewController.AcknowledgeClicked += (sender, e) => InvokeOnMainThread(() => popOver.Close());
         }
 
+        AppPreferences Preferences => ((AppDelegate)NSApplication.SharedApplication.Delegate).Preferences;
+
         void ShowPage(string path, string title)
         {
-            var preferences = ((AppDelegate)NSApplication.SharedApplication.Delegate).Preferences;
-            LoadURL?.Invoke(this, new LoadURLEventArgs { TheURL = preferences.ServerURL + path });
+            LoadURL?.Invoke(this, new LoadURLEventArgs { TheURL = Preferences.ServerURL + path });
             ChangeButtonText?.Invoke(this, new ChangeButtonTextEventArgs { TheTitle = title });
+        }
+
+        void EditServerURL()
+        {
+            var field = new NSTextField(new CGRect(0, 0, 300, 24)) { StringValue = Preferences.ServerURL };
+            var alert = new NSAlert { MessageText = "Server URL", AccessoryView = field };
+            alert.AddButton("OK");
+            alert.AddButton("Cancel");
+            if (alert.RunModal() == 1000)
+            {
+                Preferences.ServerURL = field.StringValue;
+            }
         }
     }
 }

@@ -231,6 +231,28 @@ namespace AppKit
             File.Exists(Path.Combine(AppContext.BaseDirectory, "Resources", name)) ? new NSImage { Name = name } : null;
     }
 
+    public class NSTextField : NSView
+    {
+        public NSTextField(CGRect frameRect) { }
+        public string StringValue { get; set; }
+    }
+
+    public class NSAlert : NSObject
+    {
+        public string MessageText { get; set; }
+        public NSView AccessoryView { get; set; }
+        public void AddButton(string title) { }
+
+        public nint RunModal()
+        {
+            Console.WriteLine("alert: " + MessageText);
+            var line = Console.ReadLine();
+            if (line == null) return 1001;
+            ((NSTextField)AccessoryView).StringValue = line;
+            return 1000;
+        }
+    }
+
     public enum NSStatusItemLength { Variable = -1 }
 
     public class NSStatusBar : NSObject

@@ -19,5 +19,6 @@ check about 'click\nabout:\n' 'about panel|$'
 check recent 'click\nrecent:\nGoButton:\n' 'button hidden|web view: http://localhost/recent|nothing to click for GoButton:|$'
 check settings 'click\nsettings:\n' 'button hidden|web view: http://localhost/settings|$'
 check quit 'click\nquit:\nclick\n' 'localhost|$'
+check serverurl 'click\neditserverurl:\nhttp://example.test\nclick\nclick\n' 'alert: Server URL|.*web view: http://example.test|$'
 echo "$passed passed, $failed failed"
 [ $failed = 0 ]
