@@ -27,9 +27,9 @@ namespace LordeNex
 
         public void InitStatusBarItem(string imageName, NSPopover popOver)
         {
-            var statusItem = NSStatusBar.SystemStatusBar.CreateStatusItem(NSStatusItemLength.Variable);
-            statusItem.Button.Image = NSImage.ImageNamed(imageName);
-            statusItem.Button.Activated += (sender, e) =>
+            var button = NSStatusBar.SystemStatusBar.CreateStatusItem(NSStatusItemLength.Variable).Button;
+            button.Image = NSImage.ImageNamed(imageName);
+            button.Activated += (sender, e) =>
             {
                 if (popOver.Shown)
                 {
@@ -37,7 +37,7 @@ namespace LordeNex
                 }
                 else
                 {
-                    popOver.Show(statusItem.Button.Bounds, statusItem.Button, NSRectEdge.MinYEdge);
+                    popOver.Show(button.Bounds, button, NSRectEdge.MinYEdge);
                     ShowPage("", "Acknowledge");
                 }
             };
@@ -46,8 +46,6 @@ namespace LordeNex
             ViewController.SettingsMenuItemClicked += (sender, e) => ShowPage("/settings", "");
             ViewController.EditServerURLMenuItemClicked += (sender, e) => EditServerURL();
             ViewController.QuitButtonClicked += (sender, e) => NSApplication.SharedApplication.Terminate(this);
-
-            // The timer raises AcknowledgeClicked on a thread-pool thread.
             ViewController.AcknowledgeClicked += (sender, e) => InvokeOnMainThread(() => popOver.Close());
         }
 

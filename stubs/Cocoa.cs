@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Mac's Foundation, CoreGraphics, AppKit and WebKit: prints what the screen would show and reads clicks from standard input.
+// Stand-in for Xamarin.Mac's Foundation, CoreGraphics, AppKit and WebKit, which need macOS.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -12,15 +12,9 @@ using WebKit;
 
 namespace Foundation
 {
-    public class RegisterAttribute(string name) : Attribute
-    {
-        public string Name { get; } = name;
-    }
+    public class RegisterAttribute(string name) : Attribute { public string Name { get; } = name; }
 
-    public class ExportAttribute(string selector) : Attribute
-    {
-        public string Selector { get; } = selector;
-    }
+    public class ExportAttribute(string selector) : Attribute { public string Selector { get; } = selector; }
 
     public class ActionAttribute(string selector) : ExportAttribute(selector) { }
 
@@ -28,10 +22,7 @@ namespace Foundation
 
     public class NSObject
     {
-        public void InvokeOnMainThread(Action action)
-        {
-            lock (NSApplication.Posted) action();
-        }
+        public void InvokeOnMainThread(Action action) { lock (NSApplication.Posted) action(); }
 
         public void Dispose() { }
 
@@ -42,23 +33,14 @@ namespace Foundation
 
     public class NSNotification : NSObject { }
 
-    public class NSUrl(string url) : NSObject
-    {
-        public override string ToString() => url;
-    }
+    public class NSUrl(string url) : NSObject { public override string ToString() => url; }
 
-    public class NSUrlRequest(NSUrl url) : NSObject
-    {
-        public NSUrl Url { get; } = url;
-    }
+    public class NSUrlRequest(NSUrl url) : NSObject { public NSUrl Url { get; } = url; }
 }
 
 namespace CoreGraphics
 {
-    public struct CGRect
-    {
-        public CGRect(double x, double y, double width, double height) { }
-    }
+    public struct CGRect { public CGRect(double x, double y, double width, double height) { } }
 }
 
 namespace WebKit
@@ -69,10 +51,7 @@ namespace WebKit
 
     public enum WKNavigationActionPolicy { Cancel, Allow }
 
-    public class WKNavigationAction : NSObject
-    {
-        public NSUrlRequest Request { get; init; }
-    }
+    public class WKNavigationAction : NSObject { public NSUrlRequest Request { get; init; } }
 
     public class WKWebView : NSView
     {
@@ -111,13 +90,7 @@ namespace AppKit
             SharedApplication.Delegate = (NSApplicationDelegate)Activator.CreateInstance(type);
             lock (Posted) SharedApplication.Delegate.DidFinishLaunching(new NSNotification());
             for (string line; running && (line = Console.ReadLine()) != null;)
-            {
-                lock (Posted)
-                {
-                    Handle(line);
-                    while (Posted.Count > 0) Posted.Dequeue()();
-                }
-            }
+                lock (Posted) Handle(line);
         }
 
         public void OrderFrontStandardAboutPanel(NSObject sender) => Console.WriteLine("about panel");
@@ -137,6 +110,7 @@ namespace AppKit
             else if (controller != null && line.StartsWith("open ")) views.OfType<WKWebView>().First().LoadRequest(new NSUrlRequest(new NSUrl(line[5..])));
             else if (control != null) Send(controller, line, control);
             else Console.WriteLine("nothing to click for " + line);
+            while (Posted.Count > 0) Posted.Dequeue()();
         }
     }
 
@@ -200,23 +174,9 @@ namespace AppKit
     {
         internal string[] Actions = { };
 
-        public NSImage Image
-        {
-            get;
-            set { field = value; Console.WriteLine("image: " + (value?.Name ?? "none")); }
-        }
-
-        public string Title
-        {
-            get;
-            set { field = value; Console.WriteLine("button: " + value); }
-        }
-
-        public override bool Hidden
-        {
-            get => base.Hidden;
-            set { base.Hidden = value; if (value) Console.WriteLine("button hidden"); }
-        }
+        public NSImage Image { get; set { field = value; Console.WriteLine("image: " + (value?.Name ?? "none")); } }
+        public string Title { get; set { field = value; Console.WriteLine("button: " + value); } }
+        public override bool Hidden { get => base.Hidden; set { base.Hidden = value; if (value) Console.WriteLine("button hidden"); } }
 
         public event EventHandler Activated;
 
@@ -246,14 +206,13 @@ namespace AppKit
         public nint RunModal()
         {
             Console.WriteLine("alert: " + MessageText);
-            var line = Console.ReadLine();
-            if (line == null) return 1001;
+            if (Console.ReadLine() is not string line) return 1001;
             ((NSTextField)AccessoryView).StringValue = line;
             return 1000;
         }
     }
 
-    public enum NSStatusItemLength { Variable = -1 }
+    public enum NSStatusItemLength { Variable }
 
     public class NSStatusBar : NSObject
     {
@@ -262,14 +221,11 @@ namespace AppKit
         public NSStatusItem CreateStatusItem(NSStatusItemLength length) => Item = new NSStatusItem();
     }
 
-    public class NSStatusItem : NSObject
-    {
-        public NSButton Button { get; } = new();
-    }
+    public class NSStatusItem : NSObject { public NSButton Button { get; } = new(); }
 
     public enum NSPopoverBehavior { ApplicationDefined }
 
-    public enum NSRectEdge { MinYEdge = 1 }
+    public enum NSRectEdge { MinYEdge }
 
     public class NSPopover : NSObject
     {
