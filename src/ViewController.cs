@@ -136,6 +136,7 @@ namespace LordeNex
         public override void ViewDidLoad()
         {
             base.ViewDidLoad();
+            View.AddTrackingArea(new NSTrackingArea(View.Bounds, NSTrackingAreaOptions.MouseEnteredAndExited | NSTrackingAreaOptions.ActiveAlways | NSTrackingAreaOptions.InVisibleRect, this, null));
         }
 
         public override NSObject RepresentedObject

@@ -108,6 +108,9 @@ namespace AppKit
             var control = views.OfType<NSButton>().FirstOrDefault(button => !button.Hidden && button.Actions.Contains(line));
             if (line == "click") NSStatusBar.Item.Button.PerformClick(null);
             else if (controller != null && line.StartsWith("open ")) views.OfType<WKWebView>().First().LoadRequest(new NSUrlRequest(new NSUrl(line[5..])));
+            else if (controller != null && line is "hover" or "leave")
+                foreach (var area in controller.View.TrackingAreas)
+                    if (line == "hover") area.Owner.MouseEntered(new NSEvent()); else area.Owner.MouseExited(new NSEvent());
             else if (control != null) Send(controller, line, control);
             else Console.WriteLine("nothing to click for " + line);
             while (Posted.Count > 0) Posted.Dequeue()();
@@ -160,6 +163,19 @@ namespace AppKit
         internal readonly List<NSView> Subviews = new();
         public virtual bool Hidden { get; set; }
         public CGRect Bounds { get; set; }
+        internal readonly List<NSTrackingArea> TrackingAreas = new();
+        public void AddTrackingArea(NSTrackingArea trackingArea) => TrackingAreas.Add(trackingArea);
+    }
+
+    [Flags]
+    public enum NSTrackingAreaOptions { MouseEnteredAndExited = 1, ActiveAlways = 0x80, InVisibleRect = 0x200 }
+
+    public class NSDictionary : NSObject { }
+
+    public class NSTrackingArea : NSObject
+    {
+        internal readonly NSResponder Owner;
+        public NSTrackingArea(CGRect rect, NSTrackingAreaOptions options, NSObject owner, NSDictionary userInfo) => Owner = (NSResponder)owner;
     }
 
     public class NSViewController : NSResponder
@@ -251,8 +267,8 @@ namespace AppKit
     public class NSCursor : NSObject
     {
         public static NSCursor PointingHandCursor => new();
-        public void Push() { }
-        public void Pop() { }
+        public void Push() => Console.WriteLine("cursor: pointing hand");
+        public void Pop() => Console.WriteLine("cursor: arrow");
     }
 
     public class NSWorkspace : NSObject

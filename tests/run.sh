@@ -18,5 +18,6 @@ check recent 'click\nrecent:\nGoButton:\n' 'button hidden|web view: http://local
 check settings 'click\nsettings:\n' 'button hidden|web view: http://localhost/settings|$'
 check quit 'click\nquit:\nclick\n' 'localhost|$'
 check serverurl 'click\neditserverurl:\nhttp://example.test\nclick\nclick\n' 'alert: Server URL|.*web view: http://example.test|$'
+check cursor 'click\nhover\nleave\n' 'cursor: pointing hand|cursor: arrow|$'
 echo "$passed passed, $failed failed"
 [ $failed = 0 ]
