@@ -46,7 +46,7 @@ namespace LordeNex
             ViewController.SettingsMenuItemClicked += (sender, e) => ShowPage("/settings", "");
             ViewController.EditServerURLMenuItemClicked += (sender, e) => EditServerURL();
             ViewController.QuitButtonClicked += (sender, e) => NSApplication.SharedApplication.Terminate(this);
-            ViewController.AcknowledgeClicked += (sender, e) => InvokeOnMainThread(() => popOver.Close());
+            ViewController.AcknowledgeClicked += (sender, e) => popOver.Close();
         }
 
         AppPreferences Preferences => ((AppDelegate)NSApplication.SharedApplication.Delegate).Preferences;

@@ -11,7 +11,7 @@ namespace LordeNex
     {        
 
         /// <summary>
-        /// Polls every 200 ms on a thread-pool thread, not the main thread, for an acknowledge
+        /// Ticks every 200 ms and checks, on the main thread, for an acknowledge
         /// fragment in the page address.
         /// </summary>
         Timer CloseTimer = new Timer();
@@ -63,26 +63,27 @@ namespace LordeNex
         [Export("webView:decidePolicyForNavigationAction:decisionHandler:")]        
         public void DecidePolicy(WKWebView webView, WKNavigationAction navigationAction, Action<WKNavigationActionPolicy> decisionHandler)
         {
-            
+            var policy = WKNavigationActionPolicy.Allow;
             if (requestedurl != "")
             {
                 if (navigationAction.Request.Url.ToString() == "app://acknowledge")
                 {
                     AcknowledgeClicked?.Invoke(this, null);
+                    policy = WKNavigationActionPolicy.Cancel;
                 }
                 else if (navigationAction.Request.Url.ToString().Contains("targetnewwindow"))
                 {
                     AcknowledgeClicked?.Invoke(this, null);
                     StatusBarController.OpenURLInBrowser(navigationAction.Request.Url.ToString());
+                    policy = WKNavigationActionPolicy.Cancel;
                 }
             }
          
 
-            // Every navigation is allowed, including the ones handled above, so the web view still
-            // attempts them.
+            // Handled navigations are cancelled, the rest allowed.
             if (decisionHandler != null)
             {
-                decisionHandler(WKNavigationActionPolicy.Allow);
+                decisionHandler(policy);
             }
         }
 
@@ -90,10 +91,13 @@ namespace LordeNex
         {
             // Fires on every tick while the fragment stays in the address, so listeners can see
             // repeated acknowledgements.
-            if(TheWebView.Url.ToString().Contains("#acknowledge"))
+            InvokeOnMainThread(() =>
             {
-                AcknowledgeClicked?.Invoke(this, null);
-            }
+                if(TheWebView?.Url?.ToString().Contains("#acknowledge") == true)
+                {
+                    AcknowledgeClicked?.Invoke(this, null);
+                }
+            });
         }
 
         private void HandleLoadURL(object sender, EventArgs e)

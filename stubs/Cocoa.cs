@@ -162,26 +162,23 @@ namespace AppKit
     {
         internal readonly List<NSView> Subviews = new();
         public virtual bool Hidden { get; set; }
-        public CGRect Bounds { get; set; }
+        public CGRect Bounds { get; }
         internal readonly List<NSTrackingArea> TrackingAreas = new();
         public void AddTrackingArea(NSTrackingArea trackingArea) => TrackingAreas.Add(trackingArea);
     }
 
-    [Flags]
-    public enum NSTrackingAreaOptions { MouseEnteredAndExited = 1, ActiveAlways = 0x80, InVisibleRect = 0x200 }
-
-    public class NSDictionary : NSObject { }
+    public enum NSTrackingAreaOptions { MouseEnteredAndExited, ActiveAlways, InVisibleRect }
 
     public class NSTrackingArea : NSObject
     {
         internal readonly NSResponder Owner;
-        public NSTrackingArea(CGRect rect, NSTrackingAreaOptions options, NSObject owner, NSDictionary userInfo) => Owner = (NSResponder)owner;
+        public NSTrackingArea(CGRect rect, NSTrackingAreaOptions options, NSObject owner, NSObject userInfo) => Owner = (NSResponder)owner;
     }
 
     public class NSViewController : NSResponder
     {
         public NSViewController(IntPtr handle) { }
-        public NSView View { get; set; } = new();
+        public NSView View { get; } = new();
         public virtual void ViewDidLoad() { }
         public virtual NSObject RepresentedObject { get; set; }
     }

@@ -1,5 +1,5 @@
 #!/bin/sh
-dotnet build src -nologo -v q >/dev/null || exit 1
+dotnet build src -v q >/dev/null || exit 1
 passed=0 failed=0
 check() {
     if (printf "$2"; sleep 1) | dotnet src/bin/Debug/net10.0/LordeNex.dll | tr '\n' '|' | grep -q "$3"
