@@ -231,7 +231,7 @@ namespace AppKit
     {
         internal static NSStatusItem Item;
         public static NSStatusBar SystemStatusBar { get; } = new();
-        public NSStatusItem CreateStatusItem(NSStatusItemLength length) => Item = new NSStatusItem();
+        public NSStatusItem CreateStatusItem(NSStatusItemLength length) => Item = new();
     }
 
     public class NSStatusItem : NSObject { public NSButton Button { get; } = new(); }
