@@ -26,8 +26,8 @@ namespace LordeNex
 
             // The storyboard controller is only reachable through the popover, which the status
             // bar item opens.
-            var HelloController = new StatusBarController();
-            HelloController.InitStatusBarItem("appicon_blue.png", popOver);
+            var statusBarController = new StatusBarController();
+            statusBarController.InitStatusBarItem("appicon_blue.png", popOver);
         }
 
         public override void WillTerminate(NSNotification notification)
